@@ -1,0 +1,73 @@
+using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace LFS_External.Tests {
+    public class UDPListenerTests {
+
+        /// <summary>
+        /// Listens on a free port, sends to it and records what DataReceived gets.
+        /// </summary>
+        class Recorder : UDPListener {
+            readonly BlockingCollection<byte[]> received = new BlockingCollection<byte[]>();
+            readonly UdpClient sender = new UdpClient();
+
+            public Recorder() {
+                using (UdpClient probe = new UdpClient(0)) {
+                    _port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+                }
+            }
+
+            protected override void DataReceived(byte[] data) {
+                received.Add(data);
+            }
+
+            public void Send(params byte[] data) {
+                sender.Send(data, data.Length, "127.0.0.1", _port);
+            }
+
+            public byte[] Next() {
+                received.TryTake(out byte[] data, 5000);
+                return data;
+            }
+
+            // Sends until the port is bound and the datagram arrives, for at most five seconds.
+            public void SendUntilReceived(params byte[] data) {
+                byte[] got = null;
+                for (int i = 0; got == null && i < 25; i++) {
+                    Send(data);
+                    received.TryTake(out got, 200);
+                }
+                Assert.Equal(data, got);
+            }
+        }
+
+        [Fact]
+        public void ListenHandsEachDatagramSizedToItAndStartsOnce() {
+            Recorder listener = new Recorder();
+            listener.Listen();
+            listener.SendUntilReceived(104, 101, 108, 108, 111);
+            listener.Listen();
+            byte[] large = new byte[600];
+            large[599] = 7;
+            listener.Send(large);
+            listener.Send(1);
+            Assert.Equal(large, listener.Next());
+            Assert.Equal(new byte[] { 1 }, listener.Next());
+            Assert.Equal(UDPListener.enuState.Listening, listener.State);
+            listener.Close();
+        }
+
+        [Fact]
+        public void CloseWakesTheLoopWithOneByteOnce() {
+            Recorder listener = new Recorder();
+            listener.Listen();
+            listener.SendUntilReceived(1, 2);
+            listener.Close();
+            Assert.Equal(UDPListener.enuState.Closed, listener.State);
+            Assert.Equal(new byte[1], listener.Next());
+            listener.Close();
+        }
+    }
+}
