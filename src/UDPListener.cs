@@ -33,9 +33,9 @@ namespace LFS_External {
                 return;
 
             _exit = false;
+            _state = enuState.Listening;
             Thread udpThread = new Thread(new ThreadStart(UDPListen));
             udpThread.Start();
-            _state = enuState.Listening;
         }
 
         private void UDPListen() {

@@ -1,6 +1,7 @@
 using System.Collections.Concurrent;
 using System.Net;
 using System.Net.Sockets;
+using System.Threading;
 using Xunit;
 
 namespace LFS_External.Tests {
@@ -18,6 +19,8 @@ namespace LFS_External.Tests {
                     _port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
                 }
             }
+
+            public int Port { get { return _port; } }
 
             protected override void DataReceived(byte[] data) {
                 received.Add(data);
@@ -47,8 +50,8 @@ namespace LFS_External.Tests {
         public void ListenHandsEachDatagramSizedToItAndStartsOnce() {
             Recorder listener = new Recorder();
             listener.Listen();
-            listener.SendUntilReceived(104, 101, 108, 108, 111);
             listener.Listen();
+            listener.SendUntilReceived(104, 101, 108, 108, 111);
             byte[] large = new byte[600];
             large[599] = 7;
             listener.Send(large);
@@ -67,6 +70,20 @@ namespace LFS_External.Tests {
             listener.Close();
             Assert.Equal(UDPListener.enuState.Closed, listener.State);
             Assert.Equal(new byte[1], listener.Next());
+            listener.Close();
+        }
+
+        [Fact]
+        public void BusyPortGoesBackToClosedSoListenCanStartAgain() {
+            Recorder listener = new Recorder();
+            using (UdpClient holder = new UdpClient(listener.Port)) {
+                for (int i = 0; i < 10; i++) {
+                    listener.Listen();
+                    Assert.True(SpinWait.SpinUntil(() => listener.State == UDPListener.enuState.Closed, 5000));
+                }
+            }
+            listener.Listen();
+            listener.SendUntilReceived(1);
             listener.Close();
         }
     }
