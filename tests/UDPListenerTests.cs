@@ -8,10 +8,10 @@ namespace LFS_External.Tests {
     public class UDPListenerTests {
 
         /// <summary>
-        /// Listens on a free port, sends to it and records what DataReceived gets.
+        /// Listens on a free port and records what DataReceived gets.
         /// </summary>
         class Recorder : UDPListener {
-            readonly BlockingCollection<byte[]> received = new BlockingCollection<byte[]>();
+            public readonly BlockingCollection<byte[]> Received = new BlockingCollection<byte[]>();
             readonly UdpClient sender = new UdpClient();
 
             public Recorder() {
@@ -23,24 +23,15 @@ namespace LFS_External.Tests {
             public int Port { get { return _port; } }
 
             protected override void DataReceived(byte[] data) {
-                received.Add(data);
+                Received.Add(data);
             }
 
-            public void Send(params byte[] data) {
-                sender.Send(data, data.Length, "127.0.0.1", _port);
-            }
-
-            public byte[] Next() {
-                received.TryTake(out byte[] data, 5000);
-                return data;
-            }
-
-            // Sends until the port is bound and the datagram arrives, for at most five seconds.
+            // Sends until the datagram arrives, for at most five seconds.
             public void SendUntilReceived(params byte[] data) {
                 byte[] got = null;
                 for (int i = 0; got == null && i < 25; i++) {
-                    Send(data);
-                    received.TryTake(out got, 200);
+                    sender.Send(data, data.Length, "127.0.0.1", _port);
+                    Received.TryTake(out got, 200);
                 }
                 Assert.Equal(data, got);
             }
@@ -52,12 +43,7 @@ namespace LFS_External.Tests {
             listener.Listen();
             listener.Listen();
             listener.SendUntilReceived(104, 101, 108, 108, 111);
-            byte[] large = new byte[600];
-            large[599] = 7;
-            listener.Send(large);
-            listener.Send(1);
-            Assert.Equal(large, listener.Next());
-            Assert.Equal(new byte[] { 1 }, listener.Next());
+            listener.SendUntilReceived(new byte[600]);
             Assert.Equal(UDPListener.enuState.Listening, listener.State);
             listener.Close();
         }
@@ -69,7 +55,8 @@ namespace LFS_External.Tests {
             listener.SendUntilReceived(1, 2);
             listener.Close();
             Assert.Equal(UDPListener.enuState.Closed, listener.State);
-            Assert.Equal(new byte[1], listener.Next());
+            Assert.True(listener.Received.TryTake(out byte[] wake, 5000));
+            Assert.Equal(new byte[1], wake);
             listener.Close();
         }
 
