@@ -17,6 +17,7 @@ namespace LFS_External {
 
         // private variables
         private UdpClient udpClient;
+        private Thread udpThread;
         private IPEndPoint udpEP;
         private bool _exit = false;
         private enuState _state = enuState.Closed;
@@ -32,9 +33,11 @@ namespace LFS_External {
             if (_state == enuState.Listening)
                 return;
 
+            // Wait for the previous loop to end, so it cannot miss its exit flag and keep the port.
+            udpThread?.Join();
             _exit = false;
             _state = enuState.Listening;
-            Thread udpThread = new Thread(new ThreadStart(UDPListen));
+            udpThread = new Thread(new ThreadStart(UDPListen));
             udpThread.Start();
         }
 
@@ -72,8 +75,10 @@ namespace LFS_External {
             byte[] data = new byte[1];
             // Receive blocks until a datagram arrives, so sending a 1-byte packet to our own port
             // wakes the loop to see _exit. DataReceived also gets this packet before the loop
-            // ends.
-            udpClient.Send(data, 1, "localhost", _port);
+            // ends. A socket of its own sends it, as the loop may not have bound yet.
+            using (UdpClient waker = new UdpClient()) {
+                waker.Send(data, 1, "localhost", _port);
+            }
             _state = enuState.Closed;
         }
 
