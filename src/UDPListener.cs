@@ -9,9 +9,6 @@ namespace LFS_External {
     /// </summary>
     public abstract class UDPListener {
 
-        // constants
-        private const int BUFFERSIZE = 512;
-
         // protected fields and properties
         protected int _port;
 
@@ -55,10 +52,9 @@ namespace LFS_External {
             }
 
             while (!(_exit)) {
-                byte[] data = new byte[BUFFERSIZE];
                 // Blocks until a datagram arrives, returns an array sized to it, and overwrites
                 // udpEP with the sender's endpoint.
-                data = udpClient.Receive(ref udpEP);
+                byte[] data = udpClient.Receive(ref udpEP);
                 DataReceived(data);
             }
             udpClient.Close();
