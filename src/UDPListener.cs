@@ -34,7 +34,7 @@ namespace LFS_External {
             udpThread?.Join();
             _exit = false;
             _state = enuState.Listening;
-            udpThread = new Thread(new ThreadStart(UDPListen));
+            udpThread = new Thread(UDPListen);
             udpThread.Start();
         }
 
