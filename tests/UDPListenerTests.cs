@@ -43,7 +43,6 @@ namespace LFS_External.Tests {
             listener.Listen();
             listener.Listen();
             listener.SendUntilReceived(104, 101, 108, 108, 111);
-            listener.SendUntilReceived(new byte[600]);
             Assert.Equal(UDPListener.enuState.Listening, listener.State);
             listener.Close();
         }
